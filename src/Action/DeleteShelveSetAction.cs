@@ -1,0 +1,20 @@
+using RentaRel.CustomActionApi;
+using RentaRel.CustomActionApi.Interop;
+
+namespace RentaRel.TeamFoundation.SourceControl
+{
+    public class DeleteShelveSetAction : BaseAction
+    {
+        protected override string GetCommand()
+        {
+            return "shelve";
+        }
+
+        protected override void GetCommandArguments(CommandLineBuilder commandLine)
+        {
+            var properties = Context.Properties;
+            commandLine.AddArgument("/delete");
+            AddShelveSet(commandLine);
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using RentaRel.CustomActionApi;
+using RentaRel.CustomActionApi.Interop;
+
+namespace RentaRel.TeamFoundation.SourceControl
+{
+   public class RenameAction : BaseAction
+   {
+      protected override string GetCommand()
+      {
+         return "rename";
+      }
+
+      protected override void GetCommandArguments(CommandLineBuilder commandLine)
+      {
+         string userResult = null;
+         string toPath = null;
+
+         IPropertyStore actionProperties;
+         actionProperties = Context.Properties;
+
+         AddLockingType(commandLine);
+
+         if (!Context.TryExpandExpression("Source Filename",
+                 actionProperties.get_PropertyAsString("fromPath"),
+                 true, ref userResult))
+         {
+            throw new System.Exception();
+         }
+         commandLine.AddArgument("\"" + userResult + "\"", null);
+         if (!Context.TryExpandExpression("Destination Filename",
+                actionProperties.get_PropertyAsString("toPath"), true, ref toPath))
+         {
+            throw new System.Exception();
+         }
+         commandLine.AddArgument("\"" + toPath + "\"", null);
+      }
+   }
+}
