@@ -215,7 +215,7 @@ namespace RentaRel.TeamFoundation.SourceControl
 
         public virtual void OnStdErr(string data)
         {
-            Context.SendLogMessage("Error: " + data, StatusType.Failure);
+            Context.SendLogMessage("Error: " + data, StatusType.Fail);
         }
 
         public virtual void OnStdOut(string data)

@@ -104,7 +104,7 @@ namespace RentaRel.TeamFoundation.SourceControl
                 commandLine.AddArgument("/override", overrideReason, Quoting.ArgumentCompositeCRT);
             }
 
-            if (contextProperties.PropertyAsBoolean["usePathnames"])
+            if (contextProperties.PropertyAsBoolean["usePathNames"])
             {
                 AddDefinitePathNames(commandLine);
             }
