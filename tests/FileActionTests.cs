@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -102,6 +103,53 @@ namespace RentaRel.TeamFoundation.SourceControl.Tests
 
             Assert.Equal(new[] { "undo", "/recursive", "a.txt", "b.txt", "/noprompt" }, LastArguments());
             Assert.Contains("Success: Done.", Output);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CheckInWithNoPendingChangesFailsOnlyWhenAsked(bool failIfNoFilesToCheckIn)
+        {
+            Assert.Equal(!failIfNoFilesToCheckIn, Run("CheckInAction", "failIfNoFilesToCheckIn=" + failIfNoFilesToCheckIn));
+
+            Assert.Equal("checkin", LastArguments()[0]);
+            Assert.Contains("There are no pending changes.", Output);
+        }
+
+        [Fact]
+        public void CheckInNotesReachTfThroughATemporaryFile()
+        {
+            Run("CheckOutAction", "Pathnames=a.txt");
+
+            Assert.True(Run("CheckInAction", "Notes=Code Reviewer=\"ann\"\r\nSecurity Reviewer=bob\r\nand carl"));
+
+            string notesFile = Array.Find(LastArguments(), argument => argument.StartsWith("/notes:@")).Substring(8);
+            Assert.False(File.Exists(notesFile));
+            Assert.Equal("Code Reviewer='ann';\r\nSecurity Reviewer=bob" + Environment.NewLine + "and carl;",
+                File.ReadAllText(Path.Combine(StateDir, "notes-1")));
+        }
+
+        [Fact]
+        public void CheckInNoteWithoutAFieldNameFailsBeforeTf()
+        {
+            Assert.False(Run("CheckInAction", "Notes=reviewed\r\nCode Reviewer=ann"));
+
+            Assert.Contains("Checkin Note is not in format FieldName=FieldValue : \"reviewed\"", Output);
+            Assert.Empty(Calls);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void GetCreatesAMissingWorkspaceFolderAndRemovesItWhenTfFails(bool tfFails)
+        {
+            string workspace = Path.Combine(StateDir, "new workspace");
+
+            Assert.Equal(!tfFails, Run("GetAction", "useCustomWorkspacePath=True", "customWorkspacePath=" + workspace,
+                "ExecutablePath=" + (tfFails ? "/bin/false" : Tf)));
+
+            Assert.Equal(!tfFails, Directory.Exists(workspace));
+            Assert.Equal(tfFails ? null : workspace, Array.Find(Calls, call => call[1] == "get")?[0]);
         }
     }
 }

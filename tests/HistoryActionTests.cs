@@ -31,5 +31,14 @@ namespace RentaRel.TeamFoundation.SourceControl.Tests
             Assert.Equal(new[] { "history", "/stopafter:5", "/recursive", "/user:bob", "/noprompt", "$/Proj/Main Line" }, LastArguments());
             Assert.Matches(@"Variable HISTORY = Changeset .*\n-+.*\n2 +bob +2026-12-02 second\n1 +ann", Output);
         }
+
+        [Fact]
+        public void LatestVersionWithoutChangesetsFails()
+        {
+            Assert.False(Run("LatestVersionAction", "SaveToVariable=LATEST"));
+
+            Assert.Contains("Fail: No version number was found in the following output from TF.exe:\nFail: Changeset", Output);
+            Assert.DoesNotContain("Variable LATEST", Output);
+        }
     }
 }

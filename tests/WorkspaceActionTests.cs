@@ -70,5 +70,36 @@ namespace RentaRel.TeamFoundation.SourceControl.Tests
             Assert.Equal(new[] { "workfold", "/decloak", "$/Proj/Big Folder", "/workspace:Build Box" }, LastArguments());
             Assert.Contains("Success: Done.", Output);
         }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CreateAnExistingWorkspaceSucceedsOnlyWhenIgnored(bool ignore)
+        {
+            File.WriteAllText(Path.Combine(StateDir, "workspaces"), "Build\n");
+
+            Assert.Equal(ignore, Run("CreateWorkspaceAction", "workspace=Build", "IgnoreWorkspaceAlreadyExists=" + ignore));
+
+            Assert.Single(Calls);
+            Assert.Contains("The workspace Build already exists", Output);
+        }
+
+        [Fact]
+        public void CreateWorkspaceFromATemplateKeepsItsMappings()
+        {
+            Assert.True(Run("CreateWorkspaceAction", "workspace=Build", "WorkspaceTemplate=Main", "TemplateOwner=ann"));
+
+            Assert.Equal(new[] { "workspace", "/new", "/noprompt", "/template:Main;ann", "Build" }, Assert.Single(Calls)[1..]);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DeleteAMissingWorkspaceSucceedsOnlyWhenIgnored(bool ignore)
+        {
+            Assert.Equal(ignore, Run("DeleteWorkspaceAction", "workspace=Build", "IgnoreWorkspaceNotFound=" + ignore));
+
+            Assert.Contains("TF14061: The workspace Build does not exist.", Output);
+        }
     }
 }

@@ -185,7 +185,7 @@ namespace RentaRel.TeamFoundation.SourceControl
             bool result = OnInterpretResult(resultCode);
             if (result)
             {
-                OnSuccess(resultCode);
+                result = OnSuccess(resultCode);
             }
             else
             {
