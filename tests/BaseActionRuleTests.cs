@@ -41,7 +41,7 @@ namespace RentaRel.TeamFoundation.SourceControl.Tests
 
         [Theory]
         [InlineData("versionDate=True|Date=45000.75", "D{0}")]
-        [InlineData("versionDateTime=True|Date=45000|Time=0.75", "D2023-03-15T18:00:00")]
+        [InlineData("versionDateTime=True|Date=45000|Time=0.003472222222222222", "D2023-03-15T00:05:00")]
         [InlineData("versionChangeset=True|ChangeSet=%TF_TEST_CHANGESET%", "C42")]
         [InlineData("versionWorkspace=True|WorkspaceName=Build;ann", "WBuild;ann")]
         public void VersionSelector(string properties, string version)

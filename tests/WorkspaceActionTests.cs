@@ -16,6 +16,14 @@ namespace RentaRel.TeamFoundation.SourceControl.Tests
         }
 
         [Fact]
+        public void CreateWorkspaceWithoutAServerUnmapsWithoutOne()
+        {
+            Assert.True(Run("CreateWorkspaceAction", "workspace=Build"));
+
+            Assert.Equal(new[] { "workfold", "/unmap", "/workspace:Build", "/noprompt", "$/" }, Calls[1][1..]);
+        }
+
+        [Fact]
         public void DeleteWorkspace()
         {
             File.WriteAllText(Path.Combine(StateDir, "workspaces"), "Build\n");

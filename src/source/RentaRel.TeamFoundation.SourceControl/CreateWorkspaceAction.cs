@@ -14,7 +14,7 @@ namespace RentaRel.TeamFoundation.SourceControl
       private static Regex Workspace_Exists_Expression = new Regex("The\\sworkspace\\s.+already exists", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
       // Flag to track if we have seen an expected error:
-      private static bool _seenWorkspaceExistsError = false;
+      private bool _seenWorkspaceExistsError = false;
 
       string _workspace;
       string _template;
@@ -218,7 +218,7 @@ namespace RentaRel.TeamFoundation.SourceControl
                   deleteDefaultMappingProcInfo.CreateNoWindow = true;
 
                   // Build the executable arguments
-                  deleteDefaultMappingProcInfo.Arguments = "workfold /unmap /workspace:" + _workspace + " /noprompt /server:" + _servername;
+                  deleteDefaultMappingProcInfo.Arguments = "workfold /unmap /workspace:" + _workspace + " /noprompt" + (string.IsNullOrEmpty(_servername) ? "" : " /server:" + _servername);
 
                   // Add credentials if any
                   string creds = GetCredentialsString();

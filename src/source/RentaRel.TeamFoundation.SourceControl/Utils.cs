@@ -7,7 +7,7 @@ namespace RentaRel.TeamFoundation.SourceControl
 		{
 			DateTime tmp = new DateTime(1899, 12, 30);
 
-			tmp = new DateTime(tmp.Ticks + (Int64)(delphitime * 86400 * 10000000)); //10000000 = Ticks per second
+			tmp = new DateTime(tmp.Ticks + (Int64)Math.Round(delphitime * 86400 * 1000) * 10000); //10000 = Ticks per millisecond
 
 			return tmp;
 		}
