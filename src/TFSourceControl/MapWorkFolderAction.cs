@@ -13,17 +13,17 @@ namespace RentaRel.TeamFoundation.SourceControl
       public override string GetStartDir()
       {         
          IPropertyStore actionProperties = Context.Properties;
-         string userResult = null;
+         string localPath = null;
 
          if ( Context.Properties.get_PropertyAsBoolean("verifyBeforeMap") )
          {
             if (!Context.TryExpandExpression("Local folder to map",
-                   actionProperties.get_PropertyAsString("localPath"), true, ref userResult))
+                   actionProperties.get_PropertyAsString("localPath"), true, ref localPath))
             {
                return null;
             }
 
-            return userResult;
+            return localPath;
          }
          else
          {
@@ -33,14 +33,14 @@ namespace RentaRel.TeamFoundation.SourceControl
 
       protected override void GetCommandArguments(CommandLineBuilder commandLine)
       {
-         string userResult = null;
-         string tempLocalFolder = null;
+         string remotePath = null;
+         string localFolder = null;
          IPropertyStore actionProperties;
          actionProperties = Context.Properties;
 
          // LocalFolder
          if ( !Context.TryExpandExpression("Local folder to map",
-                            actionProperties.get_PropertyAsString("localPath"), true, ref tempLocalFolder ))
+                            actionProperties.get_PropertyAsString("localPath"), true, ref localFolder ))
          {
             throw new System.Exception("Map work folder failed.");
          }
@@ -62,20 +62,20 @@ namespace RentaRel.TeamFoundation.SourceControl
          // repository path
          if (!Context.TryExpandExpression("Repository Folder",
              actionProperties.get_PropertyAsString("remotePath"),
-             true, ref userResult))
+             true, ref remotePath))
          {
             throw new System.Exception();
          }
-         if (userResult.IndexOf(" ") > -1)
+         if (remotePath.IndexOf(" ") > -1)
          {
-            userResult = "\"" + userResult + "\"";
+            remotePath = "\"" + remotePath + "\"";
          }
-         if ( tempLocalFolder.IndexOf(" ") > -1)
+         if ( localFolder.IndexOf(" ") > -1)
          {
-            tempLocalFolder = "\"" + tempLocalFolder + "\"";
+            localFolder = "\"" + localFolder + "\"";
          }
-         commandLine.AddArgument(userResult, "");
-         commandLine.AddArgument(tempLocalFolder, "");
+         commandLine.AddArgument(remotePath, "");
+         commandLine.AddArgument(localFolder, "");
 
       }
    }

@@ -22,7 +22,7 @@ namespace RentaRel.TeamFoundation.SourceControl
          IPropertyStore actionProperties;
          actionProperties = Context.Properties;
 
-         string userResult = null;
+         string fromPath = null;
          string toPath = null;
 
          AddRecursion(commandLine);
@@ -59,11 +59,11 @@ namespace RentaRel.TeamFoundation.SourceControl
 
          // frompath and topath
          if (!Context.TryExpandExpression("Source Path",
-                actionProperties.get_PropertyAsString("fromPath"), true, ref userResult))
+                actionProperties.get_PropertyAsString("fromPath"), true, ref fromPath))
          {
             throw new System.Exception();
          }
-         commandLine.AddArgument("\"" + userResult + "\"", null);
+         commandLine.AddArgument("\"" + fromPath + "\"", null);
          if (!Context.TryExpandExpression("Destination Path",
                 actionProperties.get_PropertyAsString("toPath"), true, ref toPath))
          {

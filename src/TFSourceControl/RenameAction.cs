@@ -12,7 +12,7 @@ namespace RentaRel.TeamFoundation.SourceControl
 
       protected override void GetCommandArguments(CommandLineBuilder commandLine)
       {
-         string userResult = null;
+         string fromPath = null;
          string toPath = null;
 
          IPropertyStore actionProperties;
@@ -22,11 +22,11 @@ namespace RentaRel.TeamFoundation.SourceControl
 
          if (!Context.TryExpandExpression("Source Filename",
                  actionProperties.get_PropertyAsString("fromPath"),
-                 true, ref userResult))
+                 true, ref fromPath))
          {
             throw new System.Exception();
          }
-         commandLine.AddArgument("\"" + userResult + "\"", null);
+         commandLine.AddArgument("\"" + fromPath + "\"", null);
          if (!Context.TryExpandExpression("Destination Filename",
                 actionProperties.get_PropertyAsString("toPath"), true, ref toPath))
          {

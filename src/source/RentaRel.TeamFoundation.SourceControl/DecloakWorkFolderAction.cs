@@ -17,7 +17,7 @@ namespace RentaRel.TeamFoundation.SourceControl
 
       protected override void GetCommandArguments(CommandLineBuilder commandLine)
       {
-         string userResult = null;
+         string remotePath = null;
          IPropertyStore actionProperties;
          actionProperties = Context.Properties;
 
@@ -27,15 +27,15 @@ namespace RentaRel.TeamFoundation.SourceControl
          // *******************************************************
          if (!Context.TryExpandExpression("Repository Folder",
              actionProperties.get_PropertyAsString("remotePath"),
-             true, ref userResult))
+             true, ref remotePath))
          {
             throw new System.Exception();
          }
-         if ( userResult.IndexOf(" ") > -1)
+         if ( remotePath.IndexOf(" ") > -1)
          {
-            userResult = "\"" + userResult + "\"" ;
+            remotePath = "\"" + remotePath + "\"" ;
          }
-         commandLine.AddArgument(userResult, "");
+         commandLine.AddArgument(remotePath, "");
 
          AddServer(commandLine);
 
