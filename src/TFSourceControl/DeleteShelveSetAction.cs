@@ -1,5 +1,4 @@
 using RentaRel.CustomActionApi;
-using RentaRel.CustomActionApi.Interop;
 
 namespace RentaRel.TeamFoundation.SourceControl
 {
@@ -12,9 +11,6 @@ namespace RentaRel.TeamFoundation.SourceControl
 
       protected override void GetCommandArguments(CommandLineBuilder commandLine)
       {
-         IPropertyStore actionProperties;
-         actionProperties = Context.Properties;
-
          commandLine.AddArgument("/delete", null);
 
          AddShelveSet(commandLine);
