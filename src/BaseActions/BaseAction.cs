@@ -157,8 +157,7 @@ namespace RentaRel.TeamFoundation.SourceControl
                 }
                 else
                 {
-                    string path = optionsProperties.PropertyAsString["defaultWorkspacePath"];
-                    workspacePath = path;
+                    workspacePath = optionsProperties.PropertyAsString["defaultWorkspacePath"];
                 }
 
                 workspacePath = Context.ExpandExpression(workspacePath, true);
@@ -271,9 +270,9 @@ namespace RentaRel.TeamFoundation.SourceControl
             else if (contextProperties.PropertyAsBoolean["versionDateTime"])
             {
                 versionSelector = "D";
-                var dateComponent = contextProperties.PropertyAsDouble["Date"];
-                dateComponent += contextProperties.PropertyAsDouble["Time"];
-                var datetime = Utils.DelphiDateTimeConvert(dateComponent);
+                var delphiDateTime = contextProperties.PropertyAsDouble["Date"];
+                delphiDateTime += contextProperties.PropertyAsDouble["Time"];
+                var datetime = Utils.DelphiDateTimeConvert(delphiDateTime);
                 versionSelector += datetime.ToString("s");
             }
             else if (contextProperties.PropertyAsBoolean["versionChangeset"])
