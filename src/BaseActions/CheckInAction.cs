@@ -121,22 +121,22 @@ namespace RentaRel.TeamFoundation.SourceControl
         {
             var contextProperties = Context.Properties;
 
-            string tempResult = string.Empty;
-            string reasons;
+            string notesFileText = string.Empty;
+            string notesText;
             try
             {
-                reasons = contextProperties.PropertyAsString["Notes"];
-                reasons = Context.ExpandExpression(reasons, true);
+                notesText = contextProperties.PropertyAsString["Notes"];
+                notesText = Context.ExpandExpression(notesText, true);
             }
             catch (System.Exception ex)
             {
                 throw new System.Exception("Could not expand Checkin Notes field : " + ex.Message);
             }
 
-            if (string.IsNullOrEmpty(reasons))
+            if (string.IsNullOrEmpty(notesText))
                 return;
 
-            var notes = reasons.Split(new string[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
+            var notes = notesText.Split(new string[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
 
             if (notes.Length == 0)
                 return;
@@ -150,14 +150,14 @@ namespace RentaRel.TeamFoundation.SourceControl
                 {
                     if (!string.IsNullOrEmpty(fieldName))
                     {
-                        tempResult += string.Format("{0}={1};{2}", fieldName, fieldValue, "\r\n");
+                        notesFileText += string.Format("{0}={1};\r\n", fieldName, fieldValue);
                         fieldName = null;
                         fieldValue = null;
                     }
 
-                    var valParts = note.IndexOf("=");
-                    fieldName = note.Substring(0, valParts).Replace("\"", "'");
-                    fieldValue = note.Substring(valParts + 1).Replace("\"", "'");
+                    var separator = note.IndexOf("=");
+                    fieldName = note.Substring(0, separator).Replace("\"", "'");
+                    fieldValue = note.Substring(separator + 1).Replace("\"", "'");
                 }
                 else
                 {
@@ -173,7 +173,7 @@ namespace RentaRel.TeamFoundation.SourceControl
 
             if (!string.IsNullOrEmpty(fieldName))
             {
-                tempResult += string.Format("{0}={1};", fieldName, fieldValue);
+                notesFileText += string.Format("{0}={1};", fieldName, fieldValue);
             }
 
             // Create temp file containing the notes
@@ -182,7 +182,7 @@ namespace RentaRel.TeamFoundation.SourceControl
             {
                 using (StreamWriter writer = new StreamWriter(stream))
                 {
-                    writer.Write(tempResult);
+                    writer.Write(notesFileText);
                 }
             }
 
