@@ -5,11 +5,9 @@ namespace RentaRel.TeamFoundation.SourceControl
 	{
 		public static DateTime DelphiDateTimeConvert(double delphitime)
 		{
-			DateTime tmp = new DateTime(1899, 12, 30);
+			DateTime delphiEpoch = new DateTime(1899, 12, 30);
 
-			tmp = new DateTime(tmp.Ticks + (Int64)Math.Round(delphitime * 86400 * 1000) * 10000); //10000 = Ticks per millisecond
-
-			return tmp;
+			return new DateTime(delphiEpoch.Ticks + (Int64)Math.Round(delphitime * TimeSpan.SecondsPerDay * TimeSpan.MillisecondsPerSecond) * TimeSpan.TicksPerMillisecond);
 		}
 	}
 }
