@@ -121,11 +121,11 @@ namespace RentaRel.TeamFoundation.SourceControl.Tests
         {
             Run("CheckOutAction", "Pathnames=a.txt");
 
-            Assert.True(Run("CheckInAction", "Notes=Code Reviewer=\"ann\"\r\nSecurity Reviewer=bob\r\nand carl"));
+            Assert.True(Run("CheckInAction", "Notes=Code Reviewer=\"ann\"\r\nSecurity Reviewer=bob\r\nand \"carl\""));
 
             string notesFile = Array.Find(LastArguments(), argument => argument.StartsWith("/notes:@")).Substring(8);
             Assert.False(File.Exists(notesFile));
-            Assert.Equal("Code Reviewer='ann';\r\nSecurity Reviewer=bob" + Environment.NewLine + "and carl;",
+            Assert.Equal("Code Reviewer='ann';\r\nSecurity Reviewer=bob" + Environment.NewLine + "and 'carl';",
                 File.ReadAllText(Path.Combine(StateDir, "notes-1")));
         }
 

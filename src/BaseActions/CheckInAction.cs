@@ -167,7 +167,7 @@ namespace RentaRel.TeamFoundation.SourceControl
                         throw new System.Exception("Checkin Note is not in format FieldName=FieldValue : \"" + note + "\"");
                     }
 
-                    fieldValue += System.Environment.NewLine + note;
+                    fieldValue += System.Environment.NewLine + note.Replace("\"", "'");
                 }
             }
 

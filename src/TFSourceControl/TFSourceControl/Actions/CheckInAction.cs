@@ -156,7 +156,7 @@ namespace RentaRel.TeamFoundation.SourceControl
                     if (String.IsNullOrEmpty(prevFieldName))
                         throw new Exception("Checkin Note is not in format FieldName=FieldValue : \"" + line + '"');
 
-                    prevFieldValue += Environment.NewLine + line;
+                    prevFieldValue += Environment.NewLine + line.Replace('"', '\'');  // escape double-quotes
                 }
             }
 
