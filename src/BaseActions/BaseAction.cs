@@ -105,7 +105,7 @@ namespace RentaRel.TeamFoundation.SourceControl
 
             if ((path == null) || (path == ""))
             {
-                RegistryKey key =
+                using RegistryKey key =
                     Registry.LocalMachine.OpenSubKey(
                         "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\devenv.exe");
                 if (key != null)
@@ -128,12 +128,12 @@ namespace RentaRel.TeamFoundation.SourceControl
             }
 
             // Check the file exists.
-            if (path != null && !File.Exists(path))
+            if (!string.IsNullOrEmpty(path) && !File.Exists(path))
             {
                 throw new Exception("The specified path: " + path + " does not exist.");
             }
 
-            if (path != null)
+            if (!string.IsNullOrEmpty(path))
             {
                 return path;
             }

@@ -100,7 +100,7 @@ namespace RentaRel.TeamFoundation.SourceControl
 
             if (retval == null || retval == "")
             {
-                Microsoft.Win32.RegistryKey key =
+                using Microsoft.Win32.RegistryKey key =
                  Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
                   "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\devenv.exe");
 
@@ -124,12 +124,12 @@ namespace RentaRel.TeamFoundation.SourceControl
                 }
             }
 
-            if (!File.Exists(retval))
+            if (!String.IsNullOrEmpty(retval) && !File.Exists(retval))
             {
                 throw new Exception("The specified path: " + retval + " does not exist.");
             }
 
-            if (retval != null)
+            if (!String.IsNullOrEmpty(retval))
             {
                 return retval;
             }
