@@ -184,7 +184,7 @@ namespace RentaRel.TeamFoundation.SourceControl
 
             if (result)
             {
-                OnSuccess(resultCode);
+                result = OnSuccess(resultCode);
                 return result;
             }
             else

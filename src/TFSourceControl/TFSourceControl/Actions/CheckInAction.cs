@@ -100,7 +100,7 @@ namespace RentaRel.TeamFoundation.SourceControl
                 commandLine.AddArgument("/override", reason, Quoting.Automatic | Quoting.Force);
             }
 
-            if (properties.PropertyAsBoolean["usePathnames"])
+            if (properties.PropertyAsBoolean["usePathNames"])
                 AddDefinitePathNames(commandLine);
 
             if (properties.PropertyAsBoolean["Bypass"])
